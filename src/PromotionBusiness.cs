@@ -1431,14 +1431,12 @@ namespace PromotionBusiness
 
                 // Each full group of dConditionValue trigger lines earns dSPromoValue gift lines,
                 // e.g. 5 trigger lines with ConditionValue 2 and SPromoValue 1 give Floor(5/2)=2
-                // groups and 2 gifts. Below one full group the block that follows sets the gift
-                // count to every gift line present.
+                // groups and 2 gifts. Below one full group there is no gift.
                 decimal dFalg1 = Math.Floor((decimal)iNum1 /(decimal) dConditionValue);
                 decimal dFalg2 = dFalg1*dSPromoValue;
                 if (dFalg1 <= 0)
                 {
-                    dFalg1 = 1;
-                    dFalg2 = iNum2;
+                    break;
                 }
 
                 // When there are enough gift lines, the first dFalg2 rows in view order (RowFilter
@@ -1484,8 +1482,8 @@ namespace PromotionBusiness
                     }
                 }
             }
-            // dvSrc keeps its last RowFilter ("myflag=1" or "myflag=2"), which names the column
-            // being removed here.
+            // The filter names the column being removed here, so it is cleared first.
+            dvSrc.RowFilter = "";
             dvSrc.Table.Columns.Remove("myflag");        
 
         }

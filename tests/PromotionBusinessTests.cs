@@ -121,6 +121,9 @@ namespace PromotionBusiness.Tests
 
         [Theory]
         [InlineData("B", "A,A,B,B", 1)]
+        [InlineData("A", "A,A,A", 1)]
+        [InlineData("B", "A,B", 0)]
+        [InlineData("A", "A,A", 0)]
         public void BuyNGetNGivesTheGiftsOfEachFullGroup(string contentGoods, string goods, int gifts)
         {
             DataSet ds = Promotions();
@@ -136,6 +139,22 @@ namespace PromotionBusiness.Tests
             Assert.All(free, dr => Assert.Equal(0m, dr["Discount"]));
             Assert.All(free, dr => Assert.Equal("促销", dr["lSale"]));
             Assert.Equal(gifts, dt.Select("lSale='促销'").Length);
+        }
+
+        [Fact]
+        public void BuyNGetNLeavesTheCallersViewUnfiltered()
+        {
+            DataSet ds = Promotions();
+            Condition(ds, "P1", "A");
+            Content(ds, "P1", "B", "数量", "买N送N", 2, 1);
+            Condition(ds, "P2", "A");
+            Content(ds, "P2", "A", "数量", "折扣", 1, 0.5m);
+            PromotionBusiness pb = new PromotionBusiness();
+            DataTable dt = pb.PromoBySPromoID("P1", Sale(("A", 10), ("A", 10), ("B", 5), ("B", 5)), ds, 2, 0, out _);
+
+            Assert.Equal(4, dt.DefaultView.Count);
+            dt = pb.PromoBySPromoID("P2", dt, ds, 2, 0, out _);
+            Assert.Equal(new[] { 5m, 5m, 0m, 5m }, Column<decimal>(dt, "Amount"));
         }
 
         [Fact]
