@@ -394,7 +394,7 @@ namespace PromotionBusiness
                     drv["GroupID"], drvGoodsID["GoodsID"]);
                     dCount += dvCondition.Count;
                 }
-                if (dMinCount == 0)
+                if (dvGroupID.Table.Rows.IndexOf(drv) == 0)
                 {
                     dMinCount = dCount;
                 }
@@ -540,8 +540,8 @@ namespace PromotionBusiness
             object oMinCount = dvContent[0]["SPromoValue"];
             decimal dMinCount = 0.00m;
             // The number of complete sets is the smallest per-group count of matching sale lines.
-            // A count of zero on a later group does not replace a non-zero minimum, because of the
-            // "dMinCount >= 1" test.
+            // The first group sets the minimum, and a zero minimum is never replaced, because of
+            // the "dMinCount >= 1" test.
             foreach (DataRow drv in dvGroupID.Table.Rows)
             {
                 dvCondition.RowFilter = string.Format("GroupID='{0}'",
@@ -553,7 +553,7 @@ namespace PromotionBusiness
                     drv["GroupID"], drvGoodsID["GoodsID"]);
                     dCount += dvContent.Count;
                 }
-                if (dMinCount == 0)
+                if (dvGroupID.Table.Rows.IndexOf(drv) == 0)
                 {
                     dMinCount = dCount;
                 }
@@ -933,7 +933,7 @@ namespace PromotionBusiness
                 }
 
 
-                if (dMinCount == 0)
+                if (dvGroupID.Table.Rows.IndexOf(drv) == 0)
                 {
                     dMinCount = dCount;
                 }

@@ -63,6 +63,23 @@ namespace PromotionBusiness.Tests
             Assert.Equal(new[] { "促销", "促销" }, Column<string>(dt, "lSale"));
         }
 
+        [Theory]
+        [InlineData("套件折扣", 0.8, "B")]
+        [InlineData("套件价格", 8, "B")]
+        [InlineData("套件折扣", 0.8, "整单")]
+        public void SetWithItsFirstGroupMissingGetsNoPromotion(string promotionMode, double sPromoValue, string secondGroupCondition)
+        {
+            DataSet ds = Promotions();
+            Condition(ds, "P1", "A", 1);
+            Condition(ds, "P1", secondGroupCondition, 2);
+            Content(ds, "P1", "A", "数量", promotionMode, 1, (decimal)sPromoValue, 1);
+            Content(ds, "P1", "B", "数量", promotionMode, 1, (decimal)sPromoValue, 2);
+            DataTable dt = Promo(Sale(("B", 10), ("C", 10)), ds, out _, "P1");
+
+            Assert.Equal(new[] { 10m, 10m }, Column<decimal>(dt, "RetailPriceUP"));
+            Assert.Equal(new[] { "", "" }, Column<string>(dt, "lSale"));
+        }
+
         [Fact]
         public void AmountPriceGivesTheContentGoodsThePriceOfTheTierReached()
         {
