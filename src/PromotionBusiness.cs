@@ -957,14 +957,12 @@ namespace PromotionBusiness
                 dvContent.RowFilter = "";
             }
 
-            // dvContent's filter is set to "整单" while dvCondition is tested. dvCondition still
-            // holds the filter from the group loop, so the choice between all lines and matching
-            // lines depends on that last filter.
+            // A "整单" content discounts every line; otherwise only the lines of the content goods.
             foreach (DataRowView drv in dvSrc)
             {
                 bool bByUsed = false;
                 dvContent.RowFilter = "Goods_No='整单'";
-                if (dvCondition.Count >= 1)
+                if (dvContent.Count >= 1)
                 {
                     bByUsed = true;
                 }

@@ -110,6 +110,7 @@ namespace PromotionBusiness.Tests
 
         [Theory]
         [InlineData("整单", 5, 5)]
+        [InlineData("A", 5, 10)]
         public void WholeBillSetDiscountDiscountsItsContent(string contentGoods, int priceA, int priceC)
         {
             DataSet ds = Promotions();
