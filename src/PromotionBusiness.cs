@@ -1154,7 +1154,7 @@ namespace PromotionBusiness
             {
                 decimal.TryParse(obj.ToString(), out d);
             }
-            dvContent.RowFilter = string.Format("ConditionValue<={0}", d);
+            dvContent.RowFilter = string.Format("SPromoID='{0}' AND ConditionValue<={1}", sPromoID, d);
             if (dvContent.Count <= 0)
             {
                 blFlag = false;

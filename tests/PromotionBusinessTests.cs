@@ -224,5 +224,17 @@ namespace PromotionBusiness.Tests
             Assert.Equal(new[] { "G name", "H name" }, Column<string>(dtGoods, "Goods_Name"));
             Assert.Equal(1m, pb.GetPriceByBillAmount("P5", dtSrc, ds));
         }
+
+        [Fact]
+        public void WholeBillPriceOfferIsNotOfferedOnAnotherPromotionsTier()
+        {
+            DataSet ds = Promotions();
+            Condition(ds, "P5", "整单");
+            Content(ds, "P5", "G", "金额", "价格", 100, 1);
+            Condition(ds, "P6", "A");
+            Content(ds, "P6", "A", "数量", "折扣", 1, 0.9m);
+
+            Assert.False(new PromotionBusiness().IsNeedSelectGoods("P5", Sale(("A", 30)), ds));
+        }
     }
 }
