@@ -54,7 +54,7 @@ namespace PromotionBusiness.Tests
             ds.Tables[1].Rows.Add(sPromoID, goodsNo, goodsNo + " name", groupID, conditionMode, promotionMode, conditionValue, sPromoValue);
         }
 
-        public static DataTable Promo(DataTable dtSrc, DataSet dsPromo, out decimal discountAmount, params string[] sPromoIDs)
+        public static DataTable PromoList(params string[] sPromoIDs)
         {
             DataTable dtPromoList = new DataTable();
             dtPromoList.Columns.Add("SPromoID");
@@ -62,7 +62,12 @@ namespace PromotionBusiness.Tests
             {
                 dtPromoList.Rows.Add(sPromoID);
             }
-            return new PromotionBusiness().Promo(dtSrc, dtPromoList, dsPromo, 2, 0, out discountAmount);
+            return dtPromoList;
+        }
+
+        public static DataTable Promo(DataTable dtSrc, DataSet dsPromo, out decimal discountAmount, params string[] sPromoIDs)
+        {
+            return new PromotionBusiness().Promo(dtSrc, PromoList(sPromoIDs), dsPromo, 2, 0, out discountAmount);
         }
 
         public static T[] Column<T>(DataTable dt, string name)

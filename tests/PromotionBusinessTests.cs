@@ -196,12 +196,9 @@ namespace PromotionBusiness.Tests
             Content(ds, "P1", "A", "数量", "折扣", 1, 0.9m);
             DataTable dtSrc = Sale(("A", 10), ("C", 10));
             dtSrc.Rows[0]["Discount"] = 0.8m;
-            DataTable dtPromoList = new DataTable();
-            dtPromoList.Columns.Add("SPromoID");
-            dtPromoList.Rows.Add("P1");
             PromotionBusiness pb = new PromotionBusiness();
             pb.UseDiscountOnDiscount = true;
-            DataTable dt = pb.Promo(dtSrc, dtPromoList, ds, 2, 0, out _);
+            DataTable dt = pb.Promo(dtSrc, PromoList("P1"), ds, 2, 0, out _);
 
             Assert.Equal(new[] { 0.72m, 1m }, Column<decimal>(dt, "Discount"));
             Assert.Equal(new[] { 7.2m, 10m }, Column<decimal>(dt, "RetailPriceUP"));
