@@ -290,11 +290,11 @@ namespace PromotionBusiness
                     drv["GoodsID"]);
                 if (dvContent.Count > 0)
                 {
-                    // A null Discount is set to 0 first so that the discount-on-discount multiply
-                    // below reads a number.
+                    // A null Discount is set to 1, no discount, so that the discount-on-discount
+                    // multiply below reads a number.
                     if (drv["Discount"] == DBNull.Value || drv["Discount"] == null)
                     {
-                        drv["Discount"] = 0;
+                        drv["Discount"] = 1;
                     }
                     // d100 starts at 1 and goes up after each promoted line. Once the top
                     // ConditionValue is 1 or more, the Nth matching line gets the tier whose
@@ -426,6 +426,10 @@ namespace PromotionBusiness
                 drv["GoodsID"]);
                 if (dvContent.Count > 0)
                 {
+                    if (drv["Discount"] == DBNull.Value || drv["Discount"] == null)
+                    {
+                        drv["Discount"] = 1;
+                    }
                     decimal dSrc = 0;
                     decimal.TryParse(oMinCount.ToString(), out dSrc);
 
@@ -549,9 +553,9 @@ namespace PromotionBusiness
                 decimal dCount = 0.00m;
                 foreach (DataRowView drvGoodsID in dvSrc)
                 {
-                    dvContent.RowFilter = string.Format("GroupID='{0}' AND Goods_No='{1}'",
+                    dvCondition.RowFilter = string.Format("GroupID='{0}' AND Goods_No='{1}'",
                     drv["GroupID"], drvGoodsID["GoodsID"]);
-                    dCount += dvContent.Count;
+                    dCount += dvCondition.Count;
                 }
                 if (dvGroupID.Table.Rows.IndexOf(drv) == 0)
                 {
@@ -979,7 +983,7 @@ namespace PromotionBusiness
 
                 if (drv["Discount"] == DBNull.Value || drv["Discount"] == null)
                 {
-                    drv["Discount"] = 0;
+                    drv["Discount"] = 1;
                 }
 
 

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Linq;
 using Xunit;
@@ -48,6 +49,11 @@ namespace PromotionBusiness.Tests
             Assert.Equal(new[] { 33.33m, 33.33m, 33.34m }, Column<decimal>(dt, "RetailPriceUP"));
             Assert.Equal(new[] { 33.33m, 33.33m, 33.34m }, Column<decimal>(dt, "Amount"));
             Assert.Equal(new[] { 0.67m, 0.67m, 0.67m }, Column<decimal>(dt, "Discount"));
+
+            // Below the top tier, each sale line counts once, however many tiers the content has.
+            Content(ds, "P1", "A", "数量", "套件价格", 2, 15);
+            dt = Promo(Sale(("A", 10), ("A", 10)), ds, out _, "P1");
+            Assert.Equal(new[] { 7.5m, 7.5m }, Column<decimal>(dt, "RetailPriceUP"));
         }
 
         [Fact]
@@ -188,21 +194,26 @@ namespace PromotionBusiness.Tests
             Assert.Equal(new[] { "", "" }, Column<string>(dt, "lSale"));
         }
 
-        [Fact]
-        public void UseDiscountOnDiscountMultipliesTheLinesDiscount()
+        // A line with no Discount yet takes the promotion's rate as it is.
+        [Theory]
+        [InlineData("A", "折扣")]
+        [InlineData("A", "套件折扣")]
+        [InlineData("整单", "套件折扣")]
+        public void UseDiscountOnDiscountMultipliesTheLinesDiscount(string conditionGoods, string promotionMode)
         {
             DataSet ds = Promotions();
-            Condition(ds, "P1", "A");
-            Content(ds, "P1", "A", "数量", "折扣", 1, 0.9m);
-            DataTable dtSrc = Sale(("A", 10), ("C", 10));
+            Condition(ds, "P1", conditionGoods);
+            Content(ds, "P1", "A", "数量", promotionMode, 1, 0.9m);
+            DataTable dtSrc = Sale(("A", 10), ("A", 10), ("C", 10));
             dtSrc.Rows[0]["Discount"] = 0.8m;
+            dtSrc.Rows[1]["Discount"] = DBNull.Value;
             PromotionBusiness pb = new PromotionBusiness();
             pb.UseDiscountOnDiscount = true;
             DataTable dt = pb.Promo(dtSrc, PromoList("P1"), ds, 2, 0, out _);
 
-            Assert.Equal(new[] { 0.72m, 1m }, Column<decimal>(dt, "Discount"));
-            Assert.Equal(new[] { 7.2m, 10m }, Column<decimal>(dt, "RetailPriceUP"));
-            Assert.Equal(new[] { 7.2m, 10m }, Column<decimal>(dt, "Amount"));
+            Assert.Equal(new[] { 0.72m, 0.9m, 1m }, Column<decimal>(dt, "Discount"));
+            Assert.Equal(new[] { 7.2m, 9m, 10m }, Column<decimal>(dt, "RetailPriceUP"));
+            Assert.Equal(new[] { 7.2m, 9m, 10m }, Column<decimal>(dt, "Amount"));
         }
 
         [Fact]
