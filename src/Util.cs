@@ -11,45 +11,45 @@ namespace PromotionBusiness
         /// </summary>
         public static decimal ConvertDecimal(int type, decimal d)
         {
-            decimal num = d;
+            decimal dResult = d;
             switch (type)
             {
                 case 0:
                     // Two decimals, with halves going away from zero, so 2.345 becomes 2.35 rather
                     // than the banker's 2.34.
-                    num = Math.Round(d, 2, MidpointRounding.AwayFromZero);
+                    dResult = Math.Round(d, 2, MidpointRounding.AwayFromZero);
                     break;
 
                 case 1:
-                    num = Math.Floor(d);
+                    dResult = Math.Floor(d);
                     break;
 
                 case 2:
                     // Adds a half, then truncates through int, so 7.5 becomes 8 and 7.49 becomes
                     // 7. The int cast throws OverflowException when the value is beyond the int
                     // range.
-                    num = (int) (d + 0.5M);
+                    dResult = (int) (d + 0.5M);
                     break;
 
                 case 3:
-                    num = Math.Ceiling(d);
+                    dResult = Math.Ceiling(d);
                     break;
 
                 case 4:
                     // Rounds up to one decimal: 12.31 becomes 123.1, then 124, then 12.4.
-                    num = Math.Ceiling(d * 10M) / 10M;
+                    dResult = Math.Ceiling(d * 10M) / 10M;
                     break;
 
                 case 5:
                     // Rounds down to one decimal: 12.39 becomes 123.9, then 123, then 12.3.
-                    num = Math.Floor(d * 10M) / 10M;
+                    dResult = Math.Floor(d * 10M) / 10M;
                     break;
 
                 default:
-                    num = d;
+                    dResult = d;
                     break;
             }
-            return num;
+            return dResult;
         }
 
         /// <summary>
@@ -59,82 +59,78 @@ namespace PromotionBusiness
         /// </summary>
         public static void CalByDiscount(DataRowView drv, decimal d, int discountDigit, int discountPriceType)
         {
-            decimal num;
-            int num2;
-            object obj2 = drv["RetailPrice"];
-            if (obj2 == DBNull.Value)
+            object objPrice = drv["RetailPrice"];
+            if (objPrice == DBNull.Value)
             {
-                obj2 = 0;
+                objPrice = 0;
             }
             else
             {
-                obj2 = obj2 ?? 0;
+                objPrice = objPrice ?? 0;
             }
-            num = 0M;
-            // A failed parse leaves num at 0, so a null, DBNull or non-numeric price counts as no
-            // price.
-            decimal.TryParse(obj2.ToString(), out num);
-            if (num == 0M)
+            decimal dPrice = 0M;
+            // A failed parse leaves dPrice at 0, so a null, DBNull or non-numeric price counts as
+            // no price.
+            decimal.TryParse(objPrice.ToString(), out dPrice);
+            if (dPrice == 0M)
             {
                 drv["RetailPriceUP"] = 0;
             }
             else
             {
-                num = ConvertDecimal(discountPriceType, d * num);
-                drv["RetailPriceUP"] = num;
+                dPrice = ConvertDecimal(discountPriceType, d * dPrice);
+                drv["RetailPriceUP"] = dPrice;
             }
-            obj2 = drv["Quantity"];
-            if (obj2 == DBNull.Value)
+            object objQty = drv["Quantity"];
+            if (objQty == DBNull.Value)
             {
-                obj2 = 0;
+                objQty = 0;
             }
             else
             {
-                obj2 = obj2 ?? 0;
+                objQty = objQty ?? 0;
             }
-            num2 = 0;
+            int iQty = 0;
             // int.TryParse rejects a fractional text such as "2.5". A fractional quantity
             // therefore counts as 0 and gives an Amount of 0.
-            int.TryParse(obj2.ToString(), out num2);
-            drv["Amount"] = num * num2;
+            int.TryParse(objQty.ToString(), out iQty);
+            drv["Amount"] = dPrice * iQty;
         }
 
         public static void CalByDiscount(DataRow dr, decimal d, int discountDigit, int discountPriceType)
         {
-            decimal num;
-            int num2;
-            object obj2 = dr["RetailPrice"];
-            if (obj2 == DBNull.Value)
+            object objPrice = dr["RetailPrice"];
+            if (objPrice == DBNull.Value)
             {
-                obj2 = 0;
+                objPrice = 0;
             }
             else
             {
-                obj2 = obj2 ?? 0;
+                objPrice = objPrice ?? 0;
             }
-            num = 0M;
-            decimal.TryParse(obj2.ToString(), out num);
-            if (num == 0M)
+            decimal dPrice = 0M;
+            decimal.TryParse(objPrice.ToString(), out dPrice);
+            if (dPrice == 0M)
             {
                 dr["RetailPriceUP"] = 0;
             }
             else
             {
-                num = ConvertDecimal(discountPriceType, d * num);
-                dr["RetailPriceUP"] = num;
+                dPrice = ConvertDecimal(discountPriceType, d * dPrice);
+                dr["RetailPriceUP"] = dPrice;
             }
-            obj2 = dr["Quantity"];
-            if (obj2 == DBNull.Value)
+            object objQty = dr["Quantity"];
+            if (objQty == DBNull.Value)
             {
-                obj2 = 0;
+                objQty = 0;
             }
             else
             {
-                obj2 = obj2 ?? 0;
+                objQty = objQty ?? 0;
             }
-            num2 = 0;
-            int.TryParse(obj2.ToString(), out num2);
-            dr["Amount"] = num * num2;
+            int iQty = 0;
+            int.TryParse(objQty.ToString(), out iQty);
+            dr["Amount"] = dPrice * iQty;
         }
 
         /// <summary>
@@ -145,43 +141,42 @@ namespace PromotionBusiness
         /// </summary>
         public static void CalByAmount(DataRowView drv, decimal d, int discountDigit, int discountPriceType)
         {
-            decimal num2;
-            object obj2 = drv["Quantity"];
-            if (obj2 == DBNull.Value)
+            object objQty = drv["Quantity"];
+            if (objQty == DBNull.Value)
             {
-                obj2 = 0;
+                objQty = 0;
             }
             else
             {
-                obj2 = obj2 ?? 0;
+                objQty = objQty ?? 0;
             }
-            int num = 0;
-            int.TryParse(obj2.ToString(), out num);
-            decimal num3 = 0M;
-            // A zero or unreadable quantity would divide by zero. The price is set to 0 and num3
+            int iQty = 0;
+            int.TryParse(objQty.ToString(), out iQty);
+            decimal dUP = 0M;
+            // A zero or unreadable quantity would divide by zero. The price is set to 0 and dUP
             // stays 0, which makes the rate 0 too.
-            if (num == 0)
+            if (iQty == 0)
             {
                 drv["RetailPriceUP"] = 0;
             }
             else
             {
-                num3 = ConvertDecimal(discountPriceType, d / num);
-                drv["RetailPriceUP"] = num3;
+                dUP = ConvertDecimal(discountPriceType, d / iQty);
+                drv["RetailPriceUP"] = dUP;
             }
-            obj2 = drv["RetailPrice"];
-            if (obj2 == DBNull.Value)
+            object objPrice = drv["RetailPrice"];
+            if (objPrice == DBNull.Value)
             {
-                obj2 = 0;
+                objPrice = 0;
             }
             else
             {
-                obj2 = obj2 ?? 0;
+                objPrice = objPrice ?? 0;
             }
-            num2 = 0M;
-            decimal.TryParse(obj2.ToString(), out num2);
+            decimal dPrice = 0M;
+            decimal.TryParse(objPrice.ToString(), out dPrice);
             // A zero or missing retail price gives a rate of 0 instead of dividing by zero.
-            if (num2 == 0M)
+            if (dPrice == 0M)
             {
                 drv["Discount"] = 0;
             }
@@ -189,52 +184,51 @@ namespace PromotionBusiness
             {
                 // Math.Round with a digit count rounds halves to even. discountDigit must be
                 // between 0 and 28, or this throws.
-                drv["Discount"] = Math.Round(num3 / num2, discountDigit);
+                drv["Discount"] = Math.Round(dUP / dPrice, discountDigit);
             }
         }
 
         public static void CalByAmount(DataRow dr, decimal d, int discountDigit, int discountPriceType)
         {
-            decimal num2;
-            object obj2 = dr["Quantity"];
-            if (obj2 == DBNull.Value)
+            object objQty = dr["Quantity"];
+            if (objQty == DBNull.Value)
             {
-                obj2 = 0;
+                objQty = 0;
             }
             else
             {
-                obj2 = obj2 ?? 0;
+                objQty = objQty ?? 0;
             }
-            int num = 0;
-            int.TryParse(obj2.ToString(), out num);
-            decimal num3 = 0M;
-            if (num == 0)
+            int iQty = 0;
+            int.TryParse(objQty.ToString(), out iQty);
+            decimal dUP = 0M;
+            if (iQty == 0)
             {
                 dr["RetailPriceUP"] = 0;
             }
             else
             {
-                num3 = ConvertDecimal(discountPriceType, d / num);
-                dr["RetailPriceUP"] = num3;
+                dUP = ConvertDecimal(discountPriceType, d / iQty);
+                dr["RetailPriceUP"] = dUP;
             }
-            obj2 = dr["RetailPrice"];
-            if (obj2 == DBNull.Value)
+            object objPrice = dr["RetailPrice"];
+            if (objPrice == DBNull.Value)
             {
-                obj2 = 0;
+                objPrice = 0;
             }
             else
             {
-                obj2 = obj2 ?? 0;
+                objPrice = objPrice ?? 0;
             }
-            num2 = 0M;
-            decimal.TryParse(obj2.ToString(), out num2);
-            if (num2 == 0M)
+            decimal dPrice = 0M;
+            decimal.TryParse(objPrice.ToString(), out dPrice);
+            if (dPrice == 0M)
             {
                 dr["Discount"] = 0;
             }
             else
             {
-                dr["Discount"] = Math.Round(num3 / num2, discountDigit);
+                dr["Discount"] = Math.Round(dUP / dPrice, discountDigit);
             }
         }
 
@@ -244,73 +238,71 @@ namespace PromotionBusiness
         /// </summary>
         public static void CalByDiscountPrice(DataRowView drv, decimal d, int discountDigit, int discountPriceType)
         {
-            decimal num2;
-            object obj2 = drv["Quantity"];
-            if (obj2 == DBNull.Value)
+            object objQty = drv["Quantity"];
+            if (objQty == DBNull.Value)
             {
-                obj2 = 0;
+                objQty = 0;
             }
             else
             {
-                obj2 = obj2 ?? 0;
+                objQty = objQty ?? 0;
             }
-            int num = 0;
-            int.TryParse(obj2.ToString(), out num);
-            drv["Amount"] = d * num;
-            obj2 = drv["RetailPrice"];
-            if (obj2 == DBNull.Value)
+            int iQty = 0;
+            int.TryParse(objQty.ToString(), out iQty);
+            drv["Amount"] = d * iQty;
+            object objPrice = drv["RetailPrice"];
+            if (objPrice == DBNull.Value)
             {
-                obj2 = 0;
+                objPrice = 0;
             }
             else
             {
-                obj2 = obj2 ?? 0;
+                objPrice = objPrice ?? 0;
             }
-            num2 = 0M;
-            decimal.TryParse(obj2.ToString(), out num2);
-            if (num2 == 0M)
+            decimal dPrice = 0M;
+            decimal.TryParse(objPrice.ToString(), out dPrice);
+            if (dPrice == 0M)
             {
                 drv["Discount"] = 0;
             }
             else
             {
-                drv["Discount"] = Math.Round(d / num2, discountDigit);
+                drv["Discount"] = Math.Round(d / dPrice, discountDigit);
             }
         }
 
-        public static void CalByDiscountPrice(DataRow drv, decimal d, int discountDigit, int discountPriceType)
+        public static void CalByDiscountPrice(DataRow dr, decimal d, int discountDigit, int discountPriceType)
         {
-            decimal num2;
-            object obj2 = drv["Quantity"];
-            if (obj2 == DBNull.Value)
+            object objQty = dr["Quantity"];
+            if (objQty == DBNull.Value)
             {
-                obj2 = 0;
+                objQty = 0;
             }
             else
             {
-                obj2 = obj2 ?? 0;
+                objQty = objQty ?? 0;
             }
-            int num = 0;
-            int.TryParse(obj2.ToString(), out num);
-            drv["Amount"] = d * num;
-            obj2 = drv["RetailPrice"];
-            if (obj2 == DBNull.Value)
+            int iQty = 0;
+            int.TryParse(objQty.ToString(), out iQty);
+            dr["Amount"] = d * iQty;
+            object objPrice = dr["RetailPrice"];
+            if (objPrice == DBNull.Value)
             {
-                obj2 = 0;
-            }
-            else
-            {
-                obj2 = obj2 ?? 0;
-            }
-            num2 = 0M;
-            decimal.TryParse(obj2.ToString(), out num2);
-            if (num2 == 0M)
-            {
-                drv["Discount"] = 0;
+                objPrice = 0;
             }
             else
             {
-                drv["Discount"] = Math.Round(d / num2, discountDigit);
+                objPrice = objPrice ?? 0;
+            }
+            decimal dPrice = 0M;
+            decimal.TryParse(objPrice.ToString(), out dPrice);
+            if (dPrice == 0M)
+            {
+                dr["Discount"] = 0;
+            }
+            else
+            {
+                dr["Discount"] = Math.Round(d / dPrice, discountDigit);
             }
         }
     }
