@@ -283,7 +283,7 @@ namespace PromotionBusiness
                 oSrc = oSrc ?? 0.00m;
             }
 
-            decimal d100 = 1.00m;
+            decimal dLineNo = 1.00m;
             foreach (DataRowView drv in dvSrc)
             {
                 dvContent.RowFilter = string.Format("Goods_No='{0}'",
@@ -296,14 +296,14 @@ namespace PromotionBusiness
                     {
                         drv["Discount"] = 1;
                     }
-                    // d100 starts at 1 and goes up after each promoted line. Once the top
+                    // dLineNo starts at 1 and goes up after each promoted line. Once the top
                     // ConditionValue is 1 or more, the Nth matching line gets the tier whose
                     // ConditionValue is at most N, so a later item can earn a deeper discount.
                     // Below 1, every matching line gets the top row's value.
-                    if (dMaxConditionValue >= d100)
+                    if (dMaxConditionValue >= dLineNo)
                     {
                         dvContent.RowFilter = string.Format("Goods_No='{0}' AND ConditionValue<={1}",
-                        drv["GoodsID"], d100);
+                        drv["GoodsID"], dLineNo);
                         if (dvContent.Count > 0)
                         {
                             object objSrc = dvContent[0]["SPromoValue"];
@@ -335,7 +335,7 @@ namespace PromotionBusiness
 
                             drv["lSale"] = "促销";
                             drv.EndEdit();
-                            d100++;
+                            dLineNo++;
                         }
                     }
                     else
@@ -1189,16 +1189,16 @@ namespace PromotionBusiness
         public decimal GetPriceByBillAmount(string sPromoID, DataTable dtSrc, DataSet dsPromo)
         {
 
-            decimal dTmamount = 0.0m;
+            decimal dBillAmount = 0.0m;
             object obj = dtSrc.Compute("SUM(Amount)", "");
             if (obj != DBNull.Value && obj != null)
             {
-                decimal.TryParse(obj.ToString(), out dTmamount);
+                decimal.TryParse(obj.ToString(), out dBillAmount);
             }
             DataView dvContent = dsPromo.Tables[1].DefaultView;
             // The tier is the highest ConditionValue at or under the bill total. dvContent[0]
             // throws when no tier qualifies, so callers need the total to reach some tier first.
-            dvContent.RowFilter = string.Format("SPromoID='{0}' AND ConditionValue<={1}", sPromoID, dTmamount);
+            dvContent.RowFilter = string.Format("SPromoID='{0}' AND ConditionValue<={1}", sPromoID, dBillAmount);
             dvContent.Sort = "ConditionValue DESC";
             decimal dPrice = 0.00m;
             decimal.TryParse(dvContent[0]["SPromoValue"].ToString(), out dPrice);
@@ -1310,16 +1310,16 @@ namespace PromotionBusiness
                 if (dvCondition.Count > 0)
                 {
                     decimal dTemp = 0.0m;
-                    object objQty = drv["Amount"];
-                    if (objQty == DBNull.Value)
+                    object objAmount = drv["Amount"];
+                    if (objAmount == DBNull.Value)
                     {
-                        objQty = 0;
+                        objAmount = 0;
                     }
                     else
                     {
-                        objQty = objQty ?? 0;
+                        objAmount = objAmount ?? 0;
                     }
-                    decimal.TryParse(objQty.ToString(), out dTemp);
+                    decimal.TryParse(objAmount.ToString(), out dTemp);
                     dAmount += dTemp;
                     // The amount condition is reached by summing line Amounts, not quantities. The
                     // summing stops at the first point where the threshold is met.
@@ -1434,22 +1434,22 @@ namespace PromotionBusiness
                 // Each full group of dConditionValue trigger lines earns dSPromoValue gift lines,
                 // e.g. 5 trigger lines with ConditionValue 2 and SPromoValue 1 give Floor(5/2)=2
                 // groups and 2 gifts. Below one full group there is no gift.
-                decimal dFalg1 = Math.Floor((decimal)iNum1 /(decimal) dConditionValue);
-                decimal dFalg2 = dFalg1*dSPromoValue;
-                if (dFalg1 <= 0)
+                decimal dGroupCount = Math.Floor((decimal)iNum1 /(decimal) dConditionValue);
+                decimal dPresentCount = dGroupCount*dSPromoValue;
+                if (dGroupCount <= 0)
                 {
                     break;
                 }
 
-                // When there are enough gift lines, the first dFalg2 rows in view order (RowFilter
-                // is still "myflag=2") are zeroed. Otherwise one trigger line that is also a gift
-                // good becomes a gift line and the loop counts again.
-                if (dFalg2 <= iNum2)
+                // When there are enough gift lines, the first dPresentCount rows in view order
+                // (RowFilter is still "myflag=2") are zeroed. Otherwise one trigger line that is also
+                // a gift good becomes a gift line and the loop counts again.
+                if (dPresentCount <= iNum2)
                 {
                     int iCount = 1;
                     foreach (DataRowView drvSrc in dvSrc)
                     {
-                        if (iCount > dFalg2)
+                        if (iCount > dPresentCount)
                         {
                             break;
                         }
