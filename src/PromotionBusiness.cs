@@ -791,7 +791,6 @@ namespace PromotionBusiness
 
             if (bSaleHeaderUsedInBody)
             {
-                int iCount = dvSrc.Count;
                 decimal dTemp = 0;
                 for (int i = 0; i < dvSrc.Count; i++)
                 {
@@ -1434,7 +1433,7 @@ namespace PromotionBusiness
                 // Each full group of dConditionValue trigger lines earns dSPromoValue gift lines,
                 // e.g. 5 trigger lines with ConditionValue 2 and SPromoValue 1 give Floor(5/2)=2
                 // groups and 2 gifts. Below one full group there is no gift.
-                decimal dGroupCount = Math.Floor((decimal)iNum1 /(decimal) dConditionValue);
+                decimal dGroupCount = Math.Floor(iNum1 / dConditionValue);
                 decimal dPresentCount = dGroupCount*dSPromoValue;
                 if (dGroupCount <= 0)
                 {
